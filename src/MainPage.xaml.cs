@@ -30,6 +30,8 @@ namespace FendaRex.LanvaLio
         public MainPage()
         {
             InitializeComponent();
+            wview.Navigating += (sender, e) => ShowNetworkOpIndicator(true);
+            wview.Navigated += (sender, e) => ShowNetworkOpIndicator(false);
 
             App.bLogged = true;
 
@@ -163,9 +165,6 @@ namespace FendaRex.LanvaLio
 
         protected override bool OnBackButtonPressed()
         {
-            // Marks the navigation about to be triggered as a back step, so WebViewNavigated does
-            // not push its URL again.
-            IsBackPressed = true;
             // On the home route the first press only warns and is swallowed; a second press within
             // 5000 ms returns false so the platform handles back and leaves.
             if (WebCurrentURL.EndsWith("/#/home"))
@@ -190,6 +189,9 @@ namespace FendaRex.LanvaLio
                 // loading the new top goes back one page.
                 if (url.Count > 1)
                 {
+                    // Marks the navigation started here as a back step, so WebViewNavigated does
+                    // not push its URL again.
+                    IsBackPressed = true;
                     url.Pop();
                     wview.Source = url.First();
                 }

@@ -17,8 +17,8 @@ namespace FendaRex.LanvaLio
     {
         readonly Queue<Action> queue = new Queue<Action>();
         WebView view;
-        string loaded;
         public App App;
+        public string Loaded, Alert;
         public bool Left;
 
         public static void Main()
@@ -35,7 +35,7 @@ namespace FendaRex.LanvaLio
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(this);
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
             {
-                Console.WriteLine("alert: " + alert.Message);
+                Console.WriteLine("alert: " + (Alert = alert.Message));
                 alert.SetResult(false);
             });
             App = new App();
@@ -58,10 +58,11 @@ namespace FendaRex.LanvaLio
         {
             while (queue.Count > 0)
                 queue.Dequeue()();
-            Console.WriteLine(Left ? "the app leaves"
-                : view.IsVisible ? "shows " + loaded
-                : string.Join(" ", view.Parent.Descendants().OfType<Label>().Where(label => label.Parent is VisualElement parent && parent.IsVisible).Select(label => label.Text)));
+            Console.WriteLine(Screen);
         }
+
+        public string Screen => Left ? "the app leaves" : view.IsVisible ? "shows " + Loaded
+            : string.Join(" ", view.Parent.Descendants().OfType<Label>().Where(label => ((VisualElement)label.Parent).IsVisible).Select(label => label.Text));
 
         void Show()
         {
@@ -84,7 +85,7 @@ namespace FendaRex.LanvaLio
                 {
                     if (target != view)
                         return;
-                    loaded = url;
+                    Loaded = url;
                     ((IWebViewController)target).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, target.Source, url, WebNavigationResult.Success));
                 });
         }
