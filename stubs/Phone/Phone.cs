@@ -1,6 +1,7 @@
 // Stand-in for the phone: plays the platform's part for the app, and no more. Forms' platform
 // services, showing App.MainPage, the WebView's page loads (navigation events, no page is
-// fetched), the back button and alerts. Input on standard input, one line a step.
+// fetched), the back button, alerts and the hub page handing over its token. Input on standard
+// input, one line a step.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +32,7 @@ namespace FendaRex.LanvaLio
 
         public Phone()
         {
+            AppConstants.CheckInURL = Environment.GetEnvironmentVariable("CHECKIN_URL") ?? AppConstants.CheckInURL;
             Device.PlatformServices = this;
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(this);
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
@@ -44,17 +46,20 @@ namespace FendaRex.LanvaLio
             Run();
         }
 
-        // One step: a URL is a link the user follows, "back" the back button.
+        // One step: a URL is a link the user follows, "back" the back button, "token VALUE" the
+        // signed-in hub page handing the app its bearer token.
         public void Step(string line)
         {
             if (line == "back")
                 Left = !App.MainPage.SendBackButtonPressed();
+            else if (line.StartsWith("token "))
+                MainPage.BearerToken = line.Substring(6);
             else
                 Load(view, line);
             Run();
         }
 
-        public void Run()
+        void Run()
         {
             while (queue.Count > 0)
                 queue.Dequeue()();
