@@ -18,8 +18,9 @@ namespace FendaRex.LanvaLio
     {
         readonly Queue<Action> queue = new Queue<Action>();
         WebView view;
+        string loaded;
         public App App;
-        public string Loaded, Alert;
+        public string Alert;
         public bool Left;
 
         public static void Main()
@@ -66,7 +67,7 @@ namespace FendaRex.LanvaLio
             Console.WriteLine(Screen);
         }
 
-        public string Screen => Left ? "the app leaves" : view.IsVisible ? "shows " + Loaded
+        public string Screen => Left ? "the app leaves" : view.IsVisible ? "shows " + loaded
             : string.Join(" ", view.Parent.Descendants().OfType<Label>().Where(label => ((VisualElement)label.Parent).IsVisible).Select(label => label.Text));
 
         void Show()
@@ -90,7 +91,7 @@ namespace FendaRex.LanvaLio
                 {
                     if (target != view)
                         return;
-                    Loaded = url;
+                    loaded = url;
                     ((IWebViewController)target).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, target.Source, url, WebNavigationResult.Success));
                 });
         }

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
+    // The package's values: the app is compiled against them.
     public enum NetworkAccess { None = 1, Internet = 4 }
 
     public static class Connectivity
