@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -25,6 +26,7 @@ namespace FendaRex.LanvaLio
         public static string Username = "jane.doe@example.com";
         public static string BearerToken;
         public static bool LocationRegisted = false;
+        private static bool IsCheckingIn = false;
         #endregion
 
         public MainPage()
@@ -50,9 +52,8 @@ namespace FendaRex.LanvaLio
         #region Webview functions
         public static void WebViewNavigated(object sender, WebNavigatedEventArgs e)
         {
-            // Runs on every completed navigation until one check-in succeeds, so it may post more
-            // than once while earlier ones are still pending.
-            if (!string.IsNullOrEmpty(BearerToken) && !LocationRegisted)
+            // Runs on completed navigations until one check-in succeeds, one check-in at a time.
+            if (!string.IsNullOrEmpty(BearerToken) && !LocationRegisted && !IsCheckingIn)
             {
                 Console.WriteLine("accesstoken received");
                 RegisterLocation(BearerToken);
@@ -87,7 +88,9 @@ namespace FendaRex.LanvaLio
         /// </summary>
         public static async void RegisterLocation(string bearerToken)
         {
+            IsCheckingIn = true;
             await GetGeoLocations();
+            IsCheckingIn = false;
         }
 
         static async Task GetGeoLocations()
@@ -101,12 +104,12 @@ namespace FendaRex.LanvaLio
 
                 if (location != null)
                 {
-                    string Latitude = location.Latitude.ToString();
-                    string Longitude = location.Longitude.ToString();
+                    string Latitude = location.Latitude.ToString(CultureInfo.InvariantCulture);
+                    string Longitude = location.Longitude.ToString(CultureInfo.InvariantCulture);
 
                     if (!string.IsNullOrEmpty(Latitude) && !string.IsNullOrEmpty(Longitude))
                     {
-                        CheckInLocation(Latitude, Longitude);
+                        await CheckInLocation(Latitude, Longitude);
                     }
                 }
             }
@@ -124,7 +127,7 @@ namespace FendaRex.LanvaLio
             }
 
         }
-        static async void CheckInLocation(string Latitude, string Longitude)
+        static async Task CheckInLocation(string Latitude, string Longitude)
         {
             try
             {

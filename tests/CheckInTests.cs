@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -45,7 +46,9 @@ namespace FendaRex.LanvaLio
         [Fact]
         public void ANavigationChecksInOnceWithTheBearerToken()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             phone.Step(hub + "/#/a");
+            phone.Step(hub + "/#/b");
 
             var request = NextRequest();
             Assert.Equal("/users/jane.doe@example.com/actions", request.Request.Url.AbsolutePath);
