@@ -149,9 +149,7 @@ namespace FendaRex.LanvaLio
                     httpClient.DefaultRequestHeaders.Add("Sec-Fetch-Mode", "cors");
 
                     var request = new FormUrlEncodedContent(postData);
-                    var cont = await request.ReadAsStringAsync();
                     var response = await httpClient.PostAsync(url, request);
-                    var content = await response.Content.ReadAsStringAsync();
 
                     if (response.IsSuccessStatusCode)
                     {
